@@ -36,7 +36,7 @@ namespace CreateAzureResources
                 #region "FORMS"
                 CloudTable FormsTable = tableClient.GetTableReference("forms");
                 Console.WriteLine("Forms Table Records Creation Started :" + DateTime.Now);
-                FormsTable.CreateIfNotExists();
+                await FormsTable.CreateIfNotExistsAsync();
                 path = ToolPath + "\\formsDataTable.json";               
                 RootObject json_forms = LoadJson(path);
                 List<DynamicTableEntity> formsTableEntity = new List<DynamicTableEntity>();
@@ -44,7 +44,7 @@ namespace CreateAzureResources
    
                 do
                 {
-                    var result = FormsTable.ExecuteQuerySegmented(new TableQuery(), token);
+                    var result = await FormsTable.ExecuteQuerySegmentedAsync(new TableQuery(), token);
                     token = result.ContinuationToken;
                     formsTableEntity.AddRange(result.Results);
 
@@ -61,7 +61,7 @@ namespace CreateAzureResources
                         TableOperation insertOperation = TableOperation.Insert(entity);
                         try
                         {
-                            var res = FormsTable.Execute(insertOperation);
+                            var res = await FormsTable.ExecuteAsync(insertOperation);
                         }
                         catch (Exception ex)
                         {
@@ -80,14 +80,14 @@ namespace CreateAzureResources
                 path = ToolPath + "\\formVersionHistoryDataTable.json";
                 CloudTable FormVersionHistoryTable = tableClient.GetTableReference("formVersionHistory");
                 Console.WriteLine("FormsVersionHistoryData Table Records Creation Started :" + DateTime.Now);
-                FormVersionHistoryTable.CreateIfNotExists();
+                await FormVersionHistoryTable.CreateIfNotExistsAsync();
                 RootObject json_formVersionHistory = LoadJson(path);
                 List<DynamicTableEntity> formsVersHistoryTableEntity = new List<DynamicTableEntity>();
                 TableContinuationToken token1 = null;
 
                 do
                 {
-                    var result = FormVersionHistoryTable.ExecuteQuerySegmented(new TableQuery(), token1);
+                    var result = await FormVersionHistoryTable.ExecuteQuerySegmentedAsync(new TableQuery(), token1);
                     token1 = result.ContinuationToken;
                     formsVersHistoryTableEntity.AddRange(result.Results);
 
@@ -111,7 +111,7 @@ namespace CreateAzureResources
                         TableOperation insertOperation = TableOperation.Insert(entity);
                         try
                         {
-                            var res = FormVersionHistoryTable.Execute(insertOperation);
+                            var res = await FormVersionHistoryTable.ExecuteAsync(insertOperation);
                         }
                         catch (Exception ex)
                         {                            
@@ -130,14 +130,14 @@ namespace CreateAzureResources
                 path = ToolPath + "\\formVersionsDataTable.json";
                 CloudTable FormVersionsTable = tableClient.GetTableReference("formVersions");
                 Console.WriteLine("FormVersions Table Records Creation Started :" + DateTime.Now);
-                FormVersionsTable.CreateIfNotExists();
+                await FormVersionsTable.CreateIfNotExistsAsync();
                 RootObject json_formVersions = LoadJson(path);
                 List<DynamicTableEntity> formsVersionsTableEntity = new List<DynamicTableEntity>();
                 TableContinuationToken token2 = null;
 
                 do
                 {
-                    var result = FormVersionsTable.ExecuteQuerySegmented(new TableQuery(), token2);
+                    var result = await FormVersionsTable.ExecuteQuerySegmentedAsync(new TableQuery(), token2);
                     token2 = result.ContinuationToken;
                     formsVersionsTableEntity.AddRange(result.Results);
 
@@ -160,7 +160,7 @@ namespace CreateAzureResources
                         TableOperation insertOperation = TableOperation.Insert(entity);
                         try
                         {
-                            var res = FormVersionsTable.Execute(insertOperation);
+                            var res = await FormVersionsTable.ExecuteAsync(insertOperation);
                         }
                         catch (Exception ex)
                         {

@@ -78,11 +78,11 @@ namespace CreateAzureApplications
                 CloudStorageAccount storageAccount = CloudStorageAccount.Parse(storageConnectionString);
                 CloudBlobClient myClient = storageAccount.CreateCloudBlobClient();
                 CloudBlobContainer container = myClient.GetContainerReference(containername);
-                container.CreateIfNotExists(BlobContainerPublicAccessType.Blob);
+                await container.CreateIfNotExistsAsync(BlobContainerPublicAccessType.Blob, null, null);
                 CloudBlockBlob blockBlob = container.GetBlockBlobReference(fileName);
                 using (var fileStream = System.IO.File.OpenRead(relativePath))
                 {
-                    blockBlob.UploadFromStream(fileStream);
+                    await blockBlob.UploadFromStreamAsync(fileStream);
                     string blobUrl = blockBlob.StorageUri.PrimaryUri.ToString();
                 }
             }

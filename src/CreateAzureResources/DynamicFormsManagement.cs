@@ -24,20 +24,20 @@ namespace CreateAzureResources
 
 
             string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString();
-            string ToolPath=   assemblyPath.Replace("\\CreateAzureResources", "")+"\\TableForms";
+            string ToolPath=   Path.Combine(assemblyPath.Replace(Path.DirectorySeparatorChar + "CreateAzureResources", ""), "TableForms");
 
             if (accountkey != "")
             {
         
                 string path ="";
-                var storageConnectionString = string.Format("DefaultEndpointsProtocol=https;AccountName=" + storageaccname + ";AccountKey=" + accountkey);
+                var storageConnectionString = string.Format("DefaultEndpointsProtocol=https;AccountName=" + storageaccname + ";AccountKey=" + accountkey + ";" + CreateAzureApplications.Program.StorageEndpoints, storageaccname);
                 CloudStorageAccount storageAccount = CloudStorageAccount.Parse(storageConnectionString);
                 CloudTableClient tableClient = storageAccount.CreateCloudTableClient();
                 #region "FORMS"
                 CloudTable FormsTable = tableClient.GetTableReference("forms");
                 Console.WriteLine("Forms Table Records Creation Started :" + DateTime.Now);
                 await FormsTable.CreateIfNotExistsAsync();
-                path = ToolPath + "\\formsDataTable.json";               
+                path = Path.Combine(ToolPath, "formsDataTable.json");               
                 RootObject json_forms = LoadJson(path);
                 List<DynamicTableEntity> formsTableEntity = new List<DynamicTableEntity>();
                 TableContinuationToken token = null;
@@ -77,7 +77,7 @@ namespace CreateAzureResources
 
                #region "FORMSVERSIONHISTORY"
 
-                path = ToolPath + "\\formVersionHistoryDataTable.json";
+                path = Path.Combine(ToolPath, "formVersionHistoryDataTable.json");
                 CloudTable FormVersionHistoryTable = tableClient.GetTableReference("formVersionHistory");
                 Console.WriteLine("FormsVersionHistoryData Table Records Creation Started :" + DateTime.Now);
                 await FormVersionHistoryTable.CreateIfNotExistsAsync();
@@ -127,7 +127,7 @@ namespace CreateAzureResources
 
                 #region "FORMSVERSIONS"
 
-                path = ToolPath + "\\formVersionsDataTable.json";
+                path = Path.Combine(ToolPath, "formVersionsDataTable.json");
                 CloudTable FormVersionsTable = tableClient.GetTableReference("formVersions");
                 Console.WriteLine("FormVersions Table Records Creation Started :" + DateTime.Now);
                 await FormVersionsTable.CreateIfNotExistsAsync();

@@ -24,25 +24,25 @@ namespace CreateAzureApplications
             try
             {
                 string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString();
-                assemblyPath = assemblyPath.Replace("\\CreateAzureResources", "");
+                assemblyPath = assemblyPath.Replace(Path.DirectorySeparatorChar + "CreateAzureResources", "");
                 var storageAccountKey = await storageManagementClient.StorageAccounts.ListKeysAsync(resourcegroup, storageaccname);
                 var accountkey = storageAccountKey.Keys[0].Value;
-                string storageConnectionString = string.Format("DefaultEndpointsProtocol=https;AccountName=" + storageaccname + ";AccountKey=" + accountkey);
-                string formsPath = assemblyPath + "\\Forms";
-                string mappingsPath = assemblyPath + "\\Mappings";
+                string storageConnectionString = string.Format("DefaultEndpointsProtocol=https;AccountName=" + storageaccname + ";AccountKey=" + accountkey + ";" + Program.StorageEndpoints, storageaccname);
+                string formsPath = Path.Combine(assemblyPath, "Forms");
+                string mappingsPath = Path.Combine(assemblyPath, "Mappings");
                 List<string> Forms = new List<string>();
                 List<string> Mappings=new List<string>();
                 Forms = GetAllFiles(formsPath);
                 Mappings=GetAllFiles(mappingsPath);
                 foreach (string Form in Forms)
                 {
-                    string fileName = Form.Split('\\').Last();
+                    string fileName = Path.GetFileName(Form);
                     await UploadDocumentsToBlob(Form, fileName, "forms", storageConnectionString);
                 }
                 Console.WriteLine("Forms Upload Finished");
                 foreach(string Mapping in Mappings)
                 {
-                    string fileName = Mapping.Split('\\').Last();
+                    string fileName = Path.GetFileName(Mapping);
                     await UploadDocumentsToBlob(Mapping, fileName, "mappings", storageConnectionString);
                 }
                 Console.WriteLine("Mappings Upload Finished");

@@ -35,6 +35,8 @@ namespace CreateAzureApplications
         public static string OrgUniqueName;
         public static string Location;
         public static string imsAppInsightsName;
+        public static string AzureEndpoint;
+        public static string StorageEndpoints;
         private static FormsStorageManagement uploadfiles = new FormsStorageManagement();
         private  static Log Errorlog = new Log("errorlog");
         public static void Main(string[] args)
@@ -64,9 +66,9 @@ namespace CreateAzureApplications
             try
             {
                 string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString();
-                assemblyPath = assemblyPath.Replace("\\CreateAzureResources", "");
+                assemblyPath = assemblyPath.Replace(Path.DirectorySeparatorChar + "CreateAzureResources", "");
                 XmlDocument document = new XmlDocument();
-                document.Load(assemblyPath + "\\AzureData.config");
+                document.Load(Path.Combine(assemblyPath, "AzureData.config"));
 
                 XmlNodeList lstXML = document.GetElementsByTagName("add");
                 XmlNode orgunname = lstXML.Item(0);
@@ -76,6 +78,8 @@ namespace CreateAzureApplications
                 XmlNode clientsecret = lstXML.Item(4);
                 XmlNode location = lstXML.Item(5);
                 XmlNode orgid = lstXML.Item(6);
+                XmlNode azureendpoint = lstXML.Item(7);
+                XmlNode storageendpoints = lstXML.Item(8);
 
                 resourcegroupname = orgunname.Attributes[1].Value;
                 subscriptionId = subscriptionID.Attributes[1].Value;
@@ -84,6 +88,8 @@ namespace CreateAzureApplications
                 clientSecret = clientsecret.Attributes[1].Value;
                 OrgUniqueName = orgid.Attributes[1].Value;
                 Location = location.Attributes[1].Value;
+                AzureEndpoint = azureendpoint?.Attributes[1].Value;
+                StorageEndpoints = storageendpoints?.Attributes[1].Value;
 
                 Errorlog.Write("Reading configuration values completed");
             }
@@ -135,12 +141,18 @@ namespace CreateAzureApplications
             try
             {
                 Console.WriteLine("Started creating Azure Resources...Please Wait");
-                var serviceCreds = await ApplicationTokenProvider.LoginSilentAsync(tenantId, clientId, secret);
+                var serviceCreds = string.IsNullOrEmpty(AzureEndpoint) ? await ApplicationTokenProvider.LoginSilentAsync(tenantId, clientId, secret)
+                    : await ApplicationTokenProvider.LoginSilentAsync(tenantId, clientId, secret, new ActiveDirectoryServiceSettings { AuthenticationEndpoint = new Uri(AzureEndpoint), TokenAudience = new Uri(AzureEndpoint), ValidateAuthority = false });
                 var resourceClient = new ResourceManagementClient(serviceCreds);
                 resourceClient.SubscriptionId = subscriptionId;
 
                 var storageManagementClient = new StorageManagementClient(serviceCreds);
                 storageManagementClient.SubscriptionId = subscriptionId;
+                if (!string.IsNullOrEmpty(AzureEndpoint))
+                {
+                    resourceClient.BaseUri = new Uri(AzureEndpoint);
+                    storageManagementClient.BaseUri = new Uri(AzureEndpoint);
+                }
 
                 //Check Resourcegroup
                 bool resgroupfound = false;

@@ -10,7 +10,6 @@ namespace Microsoft.Azure.Management.Storage.Models
 
     public class StorageAccountKey
     {
-        public string KeyName { get; set; }
         public string Value { get; set; }
     }
 

@@ -1,5 +1,6 @@
 using CreateAzureApplications;
 using Microsoft.Azure.Management.ResourceManager;
+using Microsoft.Azure.Management.ResourceManager.Models;
 using Microsoft.Azure.Management.Storage;
 using Microsoft.Rest;
 using Microsoft.Rest.Azure.Authentication;
@@ -126,8 +127,22 @@ namespace JobTests
                     "imsformstrge4f2a9 Microsoft.Storage/storageAccounts Storage", "imsappstrge4f2a9 Microsoft.Storage/storageAccounts Storage"
                 }.OrderBy(resource => resource),
                 client.Resources.List().Select(resource => resource.Name + " " + resource.Type + " " + resource.Kind).OrderBy(resource => resource));
+            var plan = client.Resources.List().Single(resource => resource.Type == "Microsoft.Web/serverFarms");
+            foreach (var site in client.Resources.List().Where(resource => resource.Type == "Microsoft.Web/sites"))
+                Assert.Equal(plan.Id, (string)((JObject)site.Properties)["serverFarmId"], ignoreCase: true);
             foreach (string created in new[] { "-Resourcegroup", "-AppServicePlan", "- Application Insights", "- KeyVault", "-AppService", "-storage account" })
                 Assert.DoesNotContain(created, runs.Second);
+        }
+
+        [Fact]
+        public void MainCreatesTheConfiguredResourceGroupWhenIMSAppResourceGroupAlreadyExists()
+        {
+            var client = new ResourceManagementClient(SignIn()) { BaseUri = new Uri(Setting(7)), SubscriptionId = "00000000-0000-0000-0000-0000000000e2" };
+            client.ResourceGroups.CreateOrUpdate("IMSAppResourceGroup", new ResourceGroup { Location = "westeurope" });
+            WithConfig(new Dictionary<int, string> { [0] = "IMSFormsGroup", [2] = client.SubscriptionId }, () => RunMain());
+
+            Assert.Contains("IMSFormsGroup", client.ResourceGroups.List().Select(group => group.Name));
+            Assert.Contains(client.Resources.List(), resource => resource.Id.Contains("/resourceGroups/IMSFormsGroup/"));
         }
 
         [Fact]

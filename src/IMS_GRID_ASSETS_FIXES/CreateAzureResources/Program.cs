@@ -162,9 +162,9 @@ namespace CreateAzureApplications
                     resourceClient.ResourceGroups.List().ToList().ForEach(rg =>
                     {
                         Console.WriteLine($"\nName: {rg.Name}");
-                        if (rg.Name=="IMSAppResourceGroup")
+                        if (rg.Name==resourcegroupname)
                         {
-                            Errorlog.Write("Resource group 'IMSAppResourceGroup' is already found");
+                            Errorlog.Write("Resource group '" + resourcegroupname + "' is already found");
                             resgroupfound = true;
                         }
                     });
@@ -228,7 +228,7 @@ namespace CreateAzureApplications
                 }
                 if (!appserviceplanFound)
                 {
-                    var appserviceplanname = await createappserviceplan(resourceClient, Location, tenantId);
+                    AppServicePlan = await createappserviceplan(resourceClient, Location, tenantId);
                 }
                 if (!appinsightsfound) CreateAppInsights(resourceClient, Location, tenantId, resourcegroupname, imsAppInsightsName);
                 if (!keyvaultFound) CreateKeyVaults(resourceClient, Location, tenantId, resourcegroupname, imskeyvaultname);
@@ -284,7 +284,7 @@ namespace CreateAzureApplications
                     Location = location
                 };
                 resourceClient.ResourceGroups.CreateOrUpdate(resourcegroupname, groupParams);
-                Console.WriteLine("IMSAppResourceGroup -Resourcegroup");
+                Console.WriteLine(resourcegroupname + " -Resourcegroup");
                 return await Task.FromResult(resourcegroupname);
             }
             catch(Exception ex)
@@ -338,7 +338,8 @@ namespace CreateAzureApplications
                     Location = location,
                     Properties = new Dictionary<string, object>
                         {
-                            {"tenantId", tenantId}
+                            {"tenantId", tenantId},
+                            {"serverFarmId", string.Format("/subscriptions/{0}/resourceGroups/{1}/providers/Microsoft.Web/serverfarms/{2}", subscriptionId, resourcegroupname, AppServicePlan)}
                         }
                 };
                 var webapp1 = resourceClient.Resources.CreateOrUpdate(resourcegroupname, "Microsoft.Web", "", "sites", appname, "2016-08-01", webappparams);

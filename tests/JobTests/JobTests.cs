@@ -118,6 +118,7 @@ namespace JobTests
         public void MainCreatesTheResourceGroupAndTheTenResourcesOnlyOnce()
         {
             var client = new ResourceManagementClient(SignIn()) { BaseUri = new Uri(Setting(7)), SubscriptionId = Setting(2) };
+            var resources = client.Resources.List().ToList();
             Assert.Contains("IMSAppResourceGroup -Resourcegroup", runs.First);
             Assert.Equal(new[] { "IMSAppResourceGroup" }, client.ResourceGroups.List().Select(group => group.Name));
             Assert.Equal(new[]
@@ -126,9 +127,9 @@ namespace JobTests
                     "IMSAppBinder4f2a9 Microsoft.Web/sites app", "IMSAppWebJobs4f2a9 Microsoft.Web/sites app", "IMSAppPrintAll4f2a9 Microsoft.Web/sites app", "IMSAppForms4f2a9 Microsoft.Web/sites app",
                     "imsformstrge4f2a9 Microsoft.Storage/storageAccounts Storage", "imsappstrge4f2a9 Microsoft.Storage/storageAccounts Storage"
                 }.OrderBy(resource => resource),
-                client.Resources.List().Select(resource => resource.Name + " " + resource.Type + " " + resource.Kind).OrderBy(resource => resource));
-            var plan = client.Resources.List().Single(resource => resource.Type == "Microsoft.Web/serverFarms");
-            foreach (var site in client.Resources.List().Where(resource => resource.Type == "Microsoft.Web/sites"))
+                resources.Select(resource => resource.Name + " " + resource.Type + " " + resource.Kind).OrderBy(resource => resource));
+            var plan = resources.Single(resource => resource.Type == "Microsoft.Web/serverFarms");
+            foreach (var site in resources.Where(resource => resource.Type == "Microsoft.Web/sites"))
                 Assert.Equal(plan.Id, (string)((JObject)site.Properties)["serverFarmId"], ignoreCase: true);
             foreach (string created in new[] { "-Resourcegroup", "-AppServicePlan", "- Application Insights", "- KeyVault", "-AppService", "-storage account" })
                 Assert.DoesNotContain(created, runs.Second);

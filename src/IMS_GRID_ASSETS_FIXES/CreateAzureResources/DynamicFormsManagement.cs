@@ -175,13 +175,13 @@ namespace CreateAzureResources
         }
         public RootObject LoadJson(string path)
         {
-            RootObject x = new RootObject();
+            RootObject rootObject = new RootObject();
             using (StreamReader r = new StreamReader(path))
             {
                 string json = r.ReadToEnd();
-                x = JsonConvert.DeserializeObject<RootObject>(json);
+                rootObject = JsonConvert.DeserializeObject<RootObject>(json);
             }
-            return x;
+            return rootObject;
         }
     }
     public class Value

@@ -71,16 +71,16 @@ namespace CreateAzureApplications
         }
 
 
-        public static async Task UploadDocumentsToBlob(string relativePath, string fileName, string containername, string storageConnectionString)
+        public static async Task UploadDocumentsToBlob(string filePath, string fileName, string containername, string storageConnectionString)
         {
             try
             {
                 CloudStorageAccount storageAccount = CloudStorageAccount.Parse(storageConnectionString);
-                CloudBlobClient myClient = storageAccount.CreateCloudBlobClient();
-                CloudBlobContainer container = myClient.GetContainerReference(containername);
+                CloudBlobClient blobClient = storageAccount.CreateCloudBlobClient();
+                CloudBlobContainer container = blobClient.GetContainerReference(containername);
                 await container.CreateIfNotExistsAsync(BlobContainerPublicAccessType.Blob, null, null);
                 CloudBlockBlob blockBlob = container.GetBlockBlobReference(fileName);
-                using (var fileStream = System.IO.File.OpenRead(relativePath))
+                using (var fileStream = System.IO.File.OpenRead(filePath))
                 {
                     await blockBlob.UploadFromStreamAsync(fileStream);
                     string blobUrl = blockBlob.StorageUri.PrimaryUri.ToString();

@@ -71,22 +71,22 @@ namespace CreateAzureApplications
                 document.Load(Path.Combine(assemblyPath, "AzureData.config"));
 
                 XmlNodeList lstXML = document.GetElementsByTagName("add");
-                XmlNode orgunname = lstXML.Item(0);
+                XmlNode resourcegroup = lstXML.Item(0);
                 XmlNode tennantID = lstXML.Item(1);
                 XmlNode subscriptionID = lstXML.Item(2);
                 XmlNode clientID = lstXML.Item(3);
                 XmlNode clientsecret = lstXML.Item(4);
                 XmlNode location = lstXML.Item(5);
-                XmlNode orgid = lstXML.Item(6);
+                XmlNode orguniquename = lstXML.Item(6);
                 XmlNode azureendpoint = lstXML.Item(7);
                 XmlNode storageendpoints = lstXML.Item(8);
 
-                resourcegroupname = orgunname.Attributes[1].Value;
+                resourcegroupname = resourcegroup.Attributes[1].Value;
                 subscriptionId = subscriptionID.Attributes[1].Value;
                 tenantId = tennantID.Attributes[1].Value;
                 clientId = clientID.Attributes[1].Value;
                 clientSecret = clientsecret.Attributes[1].Value;
-                OrgUniqueName = orgid.Attributes[1].Value;
+                OrgUniqueName = orguniquename.Attributes[1].Value;
                 Location = location.Attributes[1].Value;
                 AzureEndpoint = azureendpoint?.Attributes[1].Value;
                 StorageEndpoints = storageendpoints?.Attributes[1].Value;
@@ -342,8 +342,8 @@ namespace CreateAzureApplications
                             {"serverFarmId", string.Format("/subscriptions/{0}/resourceGroups/{1}/providers/Microsoft.Web/serverfarms/{2}", subscriptionId, resourcegroupname, AppServicePlan)}
                         }
                 };
-                var webapp1 = resourceClient.Resources.CreateOrUpdate(resourcegroupname, "Microsoft.Web", "", "sites", appname, "2016-08-01", webappparams);
-                Console.WriteLine("\n {0} -AppService ", webapp1.Name);
+                var webapp = resourceClient.Resources.CreateOrUpdate(resourcegroupname, "Microsoft.Web", "", "sites", appname, "2016-08-01", webappparams);
+                Console.WriteLine("\n {0} -AppService ", webapp.Name);
             }
             catch(Exception ex)
             {
@@ -359,7 +359,7 @@ namespace CreateAzureApplications
             try
             {
             
-                var storageaccounts = new GenericResource
+                var storageaccountparams = new GenericResource
                 {
                     Location = location,
                     Kind = "Storage",
@@ -370,7 +370,7 @@ namespace CreateAzureApplications
                             { "accountType", "Standard_LRS"}
                         }
                 };
-                var storageacc = resourceClient.Resources.CreateOrUpdate(resourcegroupname, "Microsoft.Storage", "", "storageAccounts", storageaccname, "2019-04-01", storageaccounts);
+                var storageacc = resourceClient.Resources.CreateOrUpdate(resourcegroupname, "Microsoft.Storage", "", "storageAccounts", storageaccname, "2019-04-01", storageaccountparams);
                 Console.WriteLine("\n {0} -storage account", storageacc.Name);
             }
             catch(Exception ex)

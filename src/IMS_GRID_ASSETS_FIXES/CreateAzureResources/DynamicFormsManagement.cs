@@ -23,7 +23,7 @@ namespace CreateAzureResources
             string accountkey = storageAccountKey.Keys[0].Value;
 
 
-            string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString();
+            string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string ToolPath=   Path.Combine(assemblyPath.Replace(Path.DirectorySeparatorChar + "CreateAzureResources", ""), "TableForms");
 
             if (accountkey != "")
@@ -61,7 +61,7 @@ namespace CreateAzureResources
                         TableOperation insertOperation = TableOperation.Insert(entity);
                         try
                         {
-                            var res = await FormsTable.ExecuteAsync(insertOperation);
+                            await FormsTable.ExecuteAsync(insertOperation);
                         }
                         catch (Exception ex)
                         {
@@ -102,16 +102,16 @@ namespace CreateAzureResources
                         properties.Add("Operation", new EntityProperty(formVersionHistory.Operation));
                         properties.Add("FileName", new EntityProperty(formVersionHistory.FileName));
                         properties.Add("ParameterMappingReference", new EntityProperty(formVersionHistory.ParameterMappingReference));
-                        properties.Add("HasBarcode", new EntityProperty(Convert.ToBoolean(formVersionHistory.HasBarcode)));
-                        properties.Add("Timestamp", new EntityProperty(Convert.ToDateTime(formVersionHistory.Timestamp)));
-                        properties.Add("ActivationDate", new EntityProperty(Convert.ToDateTime(formVersionHistory.ActivationDate)));
-                        properties.Add("ExpirationDate", new EntityProperty(Convert.ToDateTime(formVersionHistory.ExpirationDate)));
-                        properties.Add("EditionDate", new EntityProperty(Convert.ToDateTime(formVersionHistory.EditionDate)));
+                        properties.Add("HasBarcode", new EntityProperty(formVersionHistory.HasBarcode));
+                        properties.Add("Timestamp", new EntityProperty(formVersionHistory.Timestamp));
+                        properties.Add("ActivationDate", new EntityProperty(formVersionHistory.ActivationDate));
+                        properties.Add("ExpirationDate", new EntityProperty(formVersionHistory.ExpirationDate));
+                        properties.Add("EditionDate", new EntityProperty(formVersionHistory.EditionDate));
                         entity.Properties = properties;
                         TableOperation insertOperation = TableOperation.Insert(entity);
                         try
                         {
-                            var res = await FormVersionHistoryTable.ExecuteAsync(insertOperation);
+                            await FormVersionHistoryTable.ExecuteAsync(insertOperation);
                         }
                         catch (Exception ex)
                         {                            
@@ -151,16 +151,16 @@ namespace CreateAzureResources
                         Dictionary<string, EntityProperty> properties = new Dictionary<string, EntityProperty>();
                         properties.Add("FileName", new EntityProperty(formVersions.FileName));
                         properties.Add("ParameterMappingReference", new EntityProperty(formVersions.ParameterMappingReference));
-                        properties.Add("HasBarcode", new EntityProperty(Convert.ToBoolean(formVersions.HasBarcode)));
-                        properties.Add("Timestamp", new EntityProperty(Convert.ToDateTime(formVersions.Timestamp)));
-                        properties.Add("ActivationDate", new EntityProperty(Convert.ToDateTime(formVersions.ActivationDate)));
-                        properties.Add("ExpirationDate", new EntityProperty(Convert.ToDateTime(formVersions.ExpirationDate)));
-                        properties.Add("EditionDate", new EntityProperty(Convert.ToDateTime(formVersions.EditionDate)));
+                        properties.Add("HasBarcode", new EntityProperty(formVersions.HasBarcode));
+                        properties.Add("Timestamp", new EntityProperty(formVersions.Timestamp));
+                        properties.Add("ActivationDate", new EntityProperty(formVersions.ActivationDate));
+                        properties.Add("ExpirationDate", new EntityProperty(formVersions.ExpirationDate));
+                        properties.Add("EditionDate", new EntityProperty(formVersions.EditionDate));
                         entity.Properties = properties;
                         TableOperation insertOperation = TableOperation.Insert(entity);
                         try
                         {
-                            var res = await FormVersionsTable.ExecuteAsync(insertOperation);
+                            await FormVersionsTable.ExecuteAsync(insertOperation);
                         }
                         catch (Exception ex)
                         {

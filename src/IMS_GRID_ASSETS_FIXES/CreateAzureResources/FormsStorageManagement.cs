@@ -23,7 +23,7 @@ namespace CreateAzureApplications
         {
             try
             {
-                string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString();
+                string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 assemblyPath = assemblyPath.Replace(Path.DirectorySeparatorChar + "CreateAzureResources", "");
                 var storageAccountKey = await storageManagementClient.StorageAccounts.ListKeysAsync(resourcegroup, storageaccname);
                 var accountkey = storageAccountKey.Keys[0].Value;
@@ -83,7 +83,6 @@ namespace CreateAzureApplications
                 using (var fileStream = System.IO.File.OpenRead(filePath))
                 {
                     await blockBlob.UploadFromStreamAsync(fileStream);
-                    string blobUrl = blockBlob.StorageUri.PrimaryUri.ToString();
                 }
             }
             catch (Exception ex)
@@ -99,7 +98,7 @@ namespace CreateAzureApplications
         private string LogFile;
         public Log(string logFile)
         {
-            string logpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString();
+            string logpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             logpath = logpath.Replace("\\Debug", "");
             LogFile = logFile;
             if (!File.Exists(LogFile))

@@ -65,7 +65,7 @@ namespace CreateAzureApplications
         {
             try
             {
-                string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString();
+                string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 assemblyPath = assemblyPath.Replace(Path.DirectorySeparatorChar + "CreateAzureResources", "");
                 XmlDocument document = new XmlDocument();
                 document.Load(Path.Combine(assemblyPath, "AzureData.config"));
@@ -179,7 +179,6 @@ namespace CreateAzureApplications
 
                 Console.WriteLine("Created the following azure resources:");
                 var AllAzResources = resourceClient.Resources.List();
-                List<string> AllResources= new List<string>();
                 bool binderFound = false;
                 bool printallFound = false;
                 bool webjobsFound = false;
@@ -191,7 +190,6 @@ namespace CreateAzureApplications
                 bool appserviceplanFound = false;
                 foreach (GenericResource azResource in AllAzResources)
                 {
-                    AllResources.Add(azResource.Name);
                     if (azResource.Type == "Microsoft.Web/sites" && azResource.Kind == "app")
                     {
                         if (azResource.Name == IMSAppBinder)
